@@ -31,4 +31,16 @@ namespace Updater
             return _implementer.DoFormatPartition(_info);
         }
     }
+
+    public class CreatePartitionCommand : Command
+    {
+        public CreatePartitionCommand(PlatformCommandImplementer implementer, CommandInfo info)
+            : base(implementer, info)
+        { }
+
+        public override bool Execute()
+        {
+            return _implementer.DoCreatePartition(_info);
+        }
+    }
 }

@@ -378,6 +378,7 @@ namespace Updater
             XmlPrimitiveParser parser = XmlPrimitiveParser.Instance;
             foreach (DeviceInfo deviceInfo in Devices)
             {
+                ResolveRegionDependencies(deviceInfo);
                 foreach (RegionInfo regionInfo in deviceInfo.Regions)
                 {
                     ResolveEntityDependencies(regionInfo);  

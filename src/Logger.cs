@@ -173,8 +173,8 @@ namespace Updater
                 public void Setup(Updater.LoggerInfo loggerInfo, Updater.RemoteStorageAccessInfo remoteAccess)
                 {
                         _info = loggerInfo;
-                        this._info.UpdaterLogFileName = remoteAccess.MountPath + @"\" + this._info.UpdaterLogFileName;
-                        this._info.SystemLogFileName = remoteAccess.MountPath + @"\" + this._info.SystemLogFileName;
+                        this._info.UpdaterLogFileName = remoteAccess.MountPath + Path.DirectorySeparatorChar + this._info.UpdaterLogFileName;
+                        this._info.SystemLogFileName = remoteAccess.MountPath + Path.DirectorySeparatorChar + this._info.SystemLogFileName;
                         if (this._info != null && this._info.UpdaterLogFileName != null && this._info.UpdaterLogFileName.Length > 0)
                         {
                                 this._valid = true;

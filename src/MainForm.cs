@@ -79,12 +79,13 @@ namespace Updater {
 
                 /// <summary>
                 /// The backend starts from inside the constructor. It needs the UI delegates, which
-                /// OtherInitialize registers first.
+                /// OtherInitialize registers first, and the window handle that Invoke needs.
                 /// </summary>
                 public MainForm()
                 {
                         InitializeComponent();
                         OtherInitialize();
+                        CreateHandle();
 
                         Updater.UpdaterBackend ub = Updater.UpdaterBackend.Instance;
                         ub.Run();

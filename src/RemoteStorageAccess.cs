@@ -159,8 +159,8 @@ namespace Updater
 
             string mountPath = _info.MountPath;
 
-            if (!mountPath.EndsWith(@"\"))
-                mountPath += @"\";
+            if (!mountPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                mountPath += Path.DirectorySeparatorChar;
 
             string fullPath = mountPath + fileName;
 

@@ -75,7 +75,7 @@ namespace Updater
                 // medium wins.
                 foreach (String fileName in _policy.DefaultScriptNames)
                 {
-                    String fullPath = accessInfo.MountPath + "\\" + fileName;
+                    String fullPath = accessInfo.MountPath + Path.DirectorySeparatorChar + fileName;
                     if (File.Exists(fullPath))
                     {
                         _fileName = fullPath;

@@ -228,8 +228,7 @@ namespace Updater
         }
 
         /// <summary>
-        /// The device type has no default, so a missing device_type tag makes ToLower throw. Only
-        /// "netwrok" maps to Network, not "network".
+        /// The device type has no default, so a missing device_type tag makes ToLower throw.
         /// </summary>
         public void interpretRemoteStorageAccessXml(RemoteStorageAccessInfo accessInfo)
         {
@@ -240,12 +239,123 @@ namespace Updater
                 accessInfo.DeviceType = RemoteStorageDeviceType.USB;
             else if (_deviceType.ToLower().Equals("sd"))
                 accessInfo.DeviceType = RemoteStorageDeviceType.SD;
-            else if (_deviceType.ToLower().Equals("netwrok"))
+            else if (_deviceType.ToLower().Equals("network"))
                 accessInfo.DeviceType = RemoteStorageDeviceType.Network;
 
             accessInfo.Credentials.UserName = _credentials.UserName;
             accessInfo.Credentials.Password = _credentials.Password;
             accessInfo.Credentials.NetworkDomain = _credentials.NetworkDomain;
+        }
+    }
+}
+
+namespace Updater
+{
+    /// <summary>
+    /// The target tag of an action: the id of the device, region or entity it acts on.
+    /// </summary>
+    public class XmlTargetTagInfo
+    {
+        public const string targetIdAttrib = "id";
+
+        private string _id;
+        private bool _valid;
+
+        public XmlTargetTagInfo()
+        {
+            _valid = false;
+        }
+
+        public string Id
+        {
+            get { return _id; }
+            set { _id = value; }
+        }
+
+        public bool Valid
+        {
+            get { return _valid; }
+            set { _valid = value; }
+        }
+
+        /// <summary>
+        /// The tag is valid once it names an id.
+        /// </summary>
+        public void parseTargetXmlNode(XmlNode targetNode)
+        {
+            if (targetNode == null)
+                return;
+            if (targetNode.Attributes[targetIdAttrib] != null)
+            {
+                _id = targetNode.Attributes[targetIdAttrib].Value;
+                _valid = true;
+            }
+        }
+
+        /// <summary>
+        /// The id is reduced to its hash code, as the device, region and entity ids are.
+        /// </summary>
+        public void interpretTargetXmlInfo(CommandInfo commandInfo)
+        {
+            commandInfo.LocalStorageId = Id.GetHashCode();
+        }
+    }
+
+    /// <summary>
+    /// A params tag of an action: name, partition_type, active, readonly and oem_attribute.
+    /// </summary>
+    public class XmlCommandParametersTagInfo
+    {
+        public const string paramsNameAttrib = "name";
+        public const string paramsPartitionTypeAttrib = "partition_type";
+        public const string paramsActiveAttrib = "active";
+        public const string paramsReadonlyAttrib = "readonly";
+        public const string paramsOemAttributeAttrib = "oem_attribute";
+
+        private string _name;
+        private string _partitionType;
+        private string _active;
+        private string _readonly;
+        private string _oemAttribute;
+
+        public void parseParamsXmlNode(XmlNode paramsNode)
+        {
+            if (paramsNode == null)
+                return;
+            if (paramsNode.Attributes[paramsNameAttrib] != null)
+                _name = paramsNode.Attributes[paramsNameAttrib].Value;
+
+            if (paramsNode.Attributes[paramsPartitionTypeAttrib] != null)
+                _partitionType = paramsNode.Attributes[paramsPartitionTypeAttrib].Value;
+
+            if (paramsNode.Attributes[paramsActiveAttrib] != null)
+                _active = paramsNode.Attributes[paramsActiveAttrib].Value;
+
+            if (paramsNode.Attributes[paramsReadonlyAttrib] != null)
+                _readonly = paramsNode.Attributes[paramsReadonlyAttrib].Value;
+
+            if (paramsNode.Attributes[paramsOemAttributeAttrib] != null)
+                _oemAttribute = paramsNode.Attributes[paramsOemAttributeAttrib].Value;
+        }
+
+        /// <summary>
+        /// Partition type and OEM attribute words are the enum names (binfs, fatdos32,
+        /// reserved_readonly ...), matched ignoring case; the flags are true only for "true".
+        /// </summary>
+        public void interpretCommandParameterXmlInfo(CommandParameterInfo paramInfo)
+        {
+            XmlPrimitiveParser parser = XmlPrimitiveParser.Instance;
+
+            paramInfo.ParamName = _name;
+
+            if (parser.isValidParam(_partitionType))
+                paramInfo.PartitionType = (CommandParameterPartitionType)Enum.Parse(typeof(CommandParameterPartitionType), _partitionType, true);
+
+            paramInfo.PartitionActive = parser.isValidParam(_active) && _active.ToLower().Equals("true");
+            paramInfo.PartitionReadonly = parser.isValidParam(_readonly) && _readonly.ToLower().Equals("true");
+
+            if (parser.isValidParam(_oemAttribute))
+                paramInfo.OemAttritbute = (CommandParameterOemAttribute)Enum.Parse(typeof(CommandParameterOemAttribute), _oemAttribute, true);
         }
     }
 }

@@ -115,3 +115,17 @@ namespace Updater.Device
         public abstract void Init();
     }
 }
+
+namespace Updater.Device
+{
+    /// <summary>
+    /// The platform's block (file system) driver, loaded through its registry key.
+    /// </summary>
+    public class BlockDeviceDriver : DeviceDriver
+    {
+        public BlockDeviceDriver(string registryPath)
+            : base(registryPath)
+        {
+        }
+    }
+}

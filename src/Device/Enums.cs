@@ -80,7 +80,10 @@ namespace Updater
         /// <summary>
         /// The device is a NOR based device
         /// </summary>
-        NOR
+        NOR,
+        ONENAND,
+        MMC,
+        SD
     }
 
     public enum CommandParameterPartitionType
@@ -96,7 +99,7 @@ namespace Updater
 
     public enum RegionType
     {
-        BOOT,
+        BINARY,
         OS,
         RESERVED
     }

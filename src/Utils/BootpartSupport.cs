@@ -223,7 +223,7 @@ namespace Updater.Utils
         // Try to read an MBR from the physical device
         public bool FindMBR()
         {
-            for (long physAddress = 0; physAddress <= _deviceInfo.BlocksPerDevice; physAddress++)
+            for (long physAddress = 0; physAddress < _deviceInfo.BlocksPerDevice; physAddress++)
             {
                 if (IsBlockValid(physAddress, true))
                 {
@@ -514,10 +514,10 @@ namespace Updater.Utils
                 {
                     readLength = length;
                 }
-                // Only whole sectors are read, so a length inside a sector reads nothing for that
-                // part.
+                // Only whole sectors are read, from the sector that holds start, so a length
+                // inside a sector reads nothing for that part.
                 numSectors = (UInt32)(readLength / _deviceInfo.SectorSize);
-                _deviceAccess.ReadSector(_chipId, physBlock * _deviceInfo.SectorsPerBlock, dataBuffer, offset, metaDataBuffer, metaOffset, numSectors);
+                _deviceAccess.ReadSector(_chipId, physStart / _deviceInfo.SectorSize, dataBuffer, offset, metaDataBuffer, metaOffset, numSectors);
 
                 // Move to the next block, 
                 physBlock++;

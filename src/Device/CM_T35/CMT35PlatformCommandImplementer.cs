@@ -212,9 +212,9 @@ namespace Updater.Device.CM_T35
                         StatusTracker.Instance.TaskDescription = "Erasing NAND...";
                         StatusTracker.Instance.TaskProgressPercentage = 0;
                         // When a block is rejected, blockCount is increased so the range reaches
-                        // past it and the requested number of good blocks still gets erased. As a
-                        // result, the progress divisor grows along with it.
-                        for (int i = 0; i < blockCount; i++)
+                        // past it and the requested number of good blocks still gets erased, up to
+                        // the device's end. As a result, the progress divisor grows along with it.
+                        for (int i = 0; i < blockCount && startBlock + i < raw.BlocksPerDevice; i++)
                         {
                                 if (bs.IsBlockValid(startBlock + i, raw_skip) == true)
                                 {
@@ -307,7 +307,7 @@ namespace Updater.Device.CM_T35
                                 }
                                 else
                                 {
-                                        if (entityInfo.SourceInfo.FileFormat == RemoteSourceFileFormat.RAW)
+                                        if (entityInfo.SourceInfo.FileFormat == RemoteSourceFileFormat.Raw)
                                         {
                                                 reader = new Updater.RawRemoteContentReader();
                                         }
