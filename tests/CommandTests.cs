@@ -153,6 +153,30 @@ namespace Updater.Tests
         }
 
         [Fact]
+        public void ReserveMarksTheBootRegionSoTheMbrGoesAfterIt()
+        {
+            Assert.True(new EraseCommand(Implementer, Action(BoardFixture.EraseBoot)).Execute());
+            Assert.True(new StoreCommand(Implementer, Action(BoardFixture.StoreEboot)).Execute());
+
+            Assert.True(new ReserveCommand(Implementer, Action(BoardFixture.ReserveBoot)).Execute());
+
+            for (long block = 0; block < 8; block++)
+            {
+                Assert.Equal(Reserved, _board.BlockStatus(block));
+            }
+            Assert.Equal(0, _board.BlockStatus(8));
+
+            Assert.True(new EraseCommand(Implementer, Action(BoardFixture.EraseOs)).Execute());
+            Assert.True(new CreatePartitionCommand(Implementer, Action(BoardFixture.CreateNk)).Execute());
+            Assert.True(new UploadCommand(Implementer, Action(BoardFixture.UploadEboot)).Execute());
+
+            AssertMbr(_board.ReadFlash(8 * BlockSize, 2048));
+            Assert.Equal(8 * BlockSize, _board.Entity("nk").ParentRegionInfo.Start);
+            string eboot = Path.Combine(_board.Medium, "eboot.nb0");
+            Assert.Equal(File.ReadAllBytes(eboot), File.ReadAllBytes(eboot + ".upload"));
+        }
+
+        [Fact]
         public void ResetStartsDoExeReboot()
         {
             string record = Environment.GetEnvironmentVariable("DO_EXE_LOG");

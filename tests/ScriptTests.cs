@@ -47,7 +47,7 @@ namespace Updater.Tests
             Assert.Same(boot, eboot.ParentRegionInfo);
             Assert.Equal(EntityType.Eboot, eboot.Type);
             Assert.Equal("EBOOT", eboot.Name);
-            Assert.Equal(0x40000, eboot.Length);
+            Assert.Equal((long)UndefinedValues.UndefinedFileValue, eboot.Length);
             Assert.True(eboot.SourceInfo.Valid);
             Assert.Equal("eboot.nb0", eboot.SourceInfo.FileName);
             Assert.Equal(RemoteSourceFileFormat.Raw, eboot.SourceInfo.FileFormat);

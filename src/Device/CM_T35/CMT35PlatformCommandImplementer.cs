@@ -127,24 +127,12 @@ namespace Updater.Device.CM_T35
                         return false;
                 }
                 /// <summary>
-                /// Erases whole blocks. The block range comes from whether the target is an entity,
-                /// a region or a whole device.
+                /// Works out the blocks of a command's target: an entity in a BINARY region, a
+                /// region, or the whole device. raw_skip tells IsBlockValid to skip reserved blocks
+                /// as well as bad ones.
                 /// </summary>
-                public override bool DoErase(CommandInfo info)
+                private void GetTargetBlocks(CommandInfo info, RawDeviceInfo raw, ref long startBlock, ref long blockCount, ref bool raw_skip)
                 {
-                        long chipId = Updater.UpdaterInfo.Instance.LocalStorage.GetTargetDevice(info.LocalStorageId).ChipId;
-                        LocalDeviceAccessType type = Updater.UpdaterInfo.Instance.LocalStorage.GetTargetDevice(info.LocalStorageId).Type;
-                        RawDeviceInfo raw = (RawDeviceInfo)base.deviceInformation[chipId];
-                        RawDeviceDriver driver = PlatformCreator.Instance.GetPlatform().GetRawDeviceDriver(type);
-                        Updater.Utils.BootpartSupport bs = (Updater.Utils.BootpartSupport)bootpartLibrary[chipId];
-                        // This cast assumes the target chip is NAND. Any other driver type fails
-                        // the cast.
-                        NandFMDAccess da = (NandFMDAccess)driver.DeviceAccess;
-                        bool raw_skip = false;
-                        driver.Load();
-                        long startBlock = 0;
-                        long blockCount = 0;
-                        Logger.Instance.Info("Executing ERASE command for targetId =" + System.String.Format("0x{0:X}", info.LocalStorageId));
                         object o = Updater.UpdaterInfo.Instance.LocalStorage.GetTargetInfo(info.LocalStorageId);
                         if (o is EntityInfo)
                         {
@@ -209,6 +197,27 @@ namespace Updater.Device.CM_T35
                                         }
                                 }
                         }
+                }
+                /// <summary>
+                /// Erases whole blocks. The block range comes from whether the target is an entity,
+                /// a region or a whole device.
+                /// </summary>
+                public override bool DoErase(CommandInfo info)
+                {
+                        long chipId = Updater.UpdaterInfo.Instance.LocalStorage.GetTargetDevice(info.LocalStorageId).ChipId;
+                        LocalDeviceAccessType type = Updater.UpdaterInfo.Instance.LocalStorage.GetTargetDevice(info.LocalStorageId).Type;
+                        RawDeviceInfo raw = (RawDeviceInfo)base.deviceInformation[chipId];
+                        RawDeviceDriver driver = PlatformCreator.Instance.GetPlatform().GetRawDeviceDriver(type);
+                        Updater.Utils.BootpartSupport bs = (Updater.Utils.BootpartSupport)bootpartLibrary[chipId];
+                        // This cast assumes the target chip is NAND. Any other driver type fails
+                        // the cast.
+                        NandFMDAccess da = (NandFMDAccess)driver.DeviceAccess;
+                        bool raw_skip = false;
+                        driver.Load();
+                        long startBlock = 0;
+                        long blockCount = 0;
+                        Logger.Instance.Info("Executing ERASE command for targetId =" + System.String.Format("0x{0:X}", info.LocalStorageId));
+                        GetTargetBlocks(info, raw, ref startBlock, ref blockCount, ref raw_skip);
                         StatusTracker.Instance.TaskDescription = "Erasing NAND...";
                         StatusTracker.Instance.TaskProgressPercentage = 0;
                         // When a block is rejected, blockCount is increased so the range reaches
@@ -236,8 +245,31 @@ namespace Updater.Device.CM_T35
                         RawDeviceInfo raw = (RawDeviceInfo)base.deviceInformation[chipId];
                         RawDeviceDriver driver = PlatformCreator.Instance.GetPlatform().GetRawDeviceDriver(type);
                         Updater.Utils.BootpartSupport bs = (Updater.Utils.BootpartSupport)bootpartLibrary[chipId];
+                        NandFMDAccess da = (NandFMDAccess)driver.DeviceAccess;
+                        bool raw_skip = false;
+                        driver.Load();
+                        long startBlock = 0;
+                        long blockCount = 0;
                         Logger.Instance.Info("Executing RESERVE command for targetId =" + System.String.Format("0x{0:X}", info.LocalStorageId));
-                        Logger.Instance.Info("TBD: Add implementation for this command");
+                        GetTargetBlocks(info, raw, ref startBlock, ref blockCount, ref raw_skip);
+                        StatusTracker.Instance.TaskDescription = "Reserving NAND blocks...";
+                        StatusTracker.Instance.TaskProgressPercentage = 0;
+                        // The same blocks as DoErase, with the marks a block already has kept.
+                        for (int i = 0; i < blockCount && startBlock + i < raw.BlocksPerDevice; i++)
+                        {
+                                if (bs.IsBlockValid(startBlock + i, raw_skip) == true)
+                                {
+                                        long status = 0;
+                                        da.GetBlockStatus(chipId, startBlock + i, ref status);
+                                        da.SetBlockStatus(chipId, startBlock + i, status | (long)FMDBlockStatus.BLOCK_STATUS_RESERVED);
+                                        StatusTracker.Instance.TaskProgressPercentage = (int)((100 * i) / (blockCount));
+                                }
+                                else
+                                {
+                                        blockCount++;
+                                }
+                        }
+                        StatusTracker.Instance.TaskProgressPercentage = 100;
                         return true;
                 }
                 /// <summary>
