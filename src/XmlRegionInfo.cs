@@ -9,7 +9,6 @@ namespace Updater
     /// </summary>
     public class XmlRegionInfo
     {
-        public const string regionTag = "region";
         public const string regionIdAttrib = "id";
 
         private string _id;
@@ -46,15 +45,15 @@ namespace Updater
             {
                 _id = region.Attributes[regionIdAttrib].Value;
             }
-            foreach (XmlNode regionTag in region.ChildNodes)
+            foreach (XmlNode childNode in region.ChildNodes)
             {
-                if (regionTag.Name.Equals("config"))
+                if (childNode.Name.Equals("config"))
                 {
-                    _configTag.parseConfigXmlNode(regionTag);
+                    _configTag.parseConfigXmlNode(childNode);
                 }
-                else if (regionTag.Name.Equals("source"))
+                else if (childNode.Name.Equals("source"))
                 {
-                    _sourceTag.parseSourceXmlNode(regionTag);
+                    _sourceTag.parseSourceXmlNode(childNode);
                 }
             }
         }
@@ -104,7 +103,6 @@ namespace Updater
     /// </summary>
     public class XmlEntityInfo
     {
-        public const string entityTag = "entity";
         public const string entityIdAttrib = "id";
 
         private string _id;
@@ -129,15 +127,15 @@ namespace Updater
             {
                 _id = entity.Attributes[entityIdAttrib].Value;
             }
-            foreach (XmlNode entityTag in entity.ChildNodes)
+            foreach (XmlNode childNode in entity.ChildNodes)
             {
-                if (entityTag.Name.Equals("config"))
+                if (childNode.Name.Equals("config"))
                 {
-                    _configTag.parseConfigXmlNode(entityTag);
+                    _configTag.parseConfigXmlNode(childNode);
                 }
-                else if (entityTag.Name.Equals("source"))
+                else if (childNode.Name.Equals("source"))
                 {
-                    _sourceTag.parseSourceXmlNode(entityTag);
+                    _sourceTag.parseSourceXmlNode(childNode);
                 }
             }
         }

@@ -14,7 +14,7 @@ namespace Updater.Tests
     /// the medium mounted, the log started, the layout resolved and the platform prepared, on a
     /// NAND file of its own.
     /// </summary>
-    public class BoardFixture
+    public class BoardFixture : IDisposable
     {
         public const int EraseSpare = 0, EraseBoot = 1, StoreEboot = 2, StoreBig = 3, ReserveBoot = 4, EraseOs = 5,
             CreateNk = 6, StoreNk = 7, UploadNk = 8, UploadEboot = 9, Reset = 10;
@@ -46,6 +46,11 @@ namespace Updater.Tests
             Implementer = platform.GetCommandImplementer();
             Implementer.PrepareForCommandExecution(info.LocalStorage);
             Flash = (NandFMDAccess)platform.GetRawDeviceDriver(LocalDeviceAccessType.NAND).DeviceAccess;
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Folder, true);
         }
 
         public CommandInfo Action(int index)

@@ -72,6 +72,7 @@ namespace Updater.Tests
             Assert.Equal(nkFlatImage, File.ReadAllBytes(Path.Combine(medium, "nk.bin.upload")));
             Assert.Contains("Executing RESET command", File.ReadAllText(Path.Combine(medium, "updater.log")));
             Assert.Equal("reboot", File.ReadAllText(Path.Combine(folder, "do.exe.log")).Trim());
+            Directory.Delete(folder, true);
         }
 
         [Theory]
@@ -89,6 +90,7 @@ namespace Updater.Tests
             // Before the script names its log, the program logs to error.txt.
             string log = Path.Combine(medium, "updater.log");
             Assert.Contains(message, File.ReadAllText(File.Exists(log) ? log : Path.Combine(folder, "error.txt")));
+            Directory.Delete(folder, true);
         }
     }
 }
