@@ -318,6 +318,11 @@ namespace Updater
             XmlPrimitiveParser parser = XmlPrimitiveParser.Instance;
             EntityInfo descEntityInfo, ascEntityInfo;
             int offset = 0;
+            // The first entity without an offset starts at the region's start.
+            if (regionInfo.Entities.Count > 0 && !parser.isValidNumber(regionInfo.Entities[0].Offset))
+            {
+                regionInfo.Entities[0].Offset = 0;
+            }
             // offset always equals i-1, so each entity is compared with the one just before it. A
             // missing offset is set to the end of the previous entity, when that entity's offset
             // and length are both known. The chain only propagates forward.

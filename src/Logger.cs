@@ -166,17 +166,16 @@ namespace Updater
                         this.Log(LogVerbosity.Warning, message, ex);
                 }
                 /// <summary>
-                /// Both file names are prefixed with the mount path before the emptiness check.
-                /// This means the check sees the prefixed name, and a null loggerInfo throws before
-                /// the check is reached.
+                /// A script that names a user log gets it on the mount path; without one, logging
+                /// stays in error.txt.
                 /// </summary>
                 public void Setup(Updater.LoggerInfo loggerInfo, Updater.RemoteStorageAccessInfo remoteAccess)
                 {
                         _info = loggerInfo;
-                        this._info.UpdaterLogFileName = remoteAccess.MountPath + Path.DirectorySeparatorChar + this._info.UpdaterLogFileName;
-                        this._info.SystemLogFileName = remoteAccess.MountPath + Path.DirectorySeparatorChar + this._info.SystemLogFileName;
                         if (this._info != null && this._info.UpdaterLogFileName != null && this._info.UpdaterLogFileName.Length > 0)
                         {
+                                this._info.UpdaterLogFileName = remoteAccess.MountPath + Path.DirectorySeparatorChar + this._info.UpdaterLogFileName;
+                                this._info.SystemLogFileName = remoteAccess.MountPath + Path.DirectorySeparatorChar + this._info.SystemLogFileName;
                                 this._valid = true;
                                 // Closes the error.txt writer before the user log opens, so later
                                 // writes go only to the user log.

@@ -15,7 +15,7 @@ namespace Updater
                 }
                 public override void OpenContentReader(string fileName)
                 {
-                        _reader = new BinaryReader(File.Open(fileName, FileMode.Open));
+                        _reader = new BinaryReader(File.OpenRead(fileName));
                         // A file shorter than 3 bytes is rejected as empty. The stream is then
                         // rewound so that the first chunk read starts at byte 0.
                         byte[] magicString = new byte[3];

@@ -33,9 +33,6 @@ namespace Updater
         private string _updaterLogFileName;
         // True/False (True is Default).
         private string _updaterAppendLog;
-        /// <summary>
-        /// No default is set. interpretLoggerXml requires the XML to supply verbosity.
-        /// </summary>
         private string _updaterVerbosity;
         // SYSTEM_Default.Log or User given name.
         private string _systemLogFileName;
@@ -43,11 +40,14 @@ namespace Updater
         private string _systemAppendLog;
 
         /// <summary>
-        /// c'tor
+        /// c'tor: append_log and verbosity start empty, so leaving them out keeps LoggerInfo's
+        /// defaults.
         /// </summary>
         public XmlLoggerInfo()
         {
-
+            _updaterAppendLog = "";
+            _updaterVerbosity = "";
+            _systemAppendLog = "";
         } //c'tor
 
 
@@ -190,9 +190,8 @@ namespace Updater
         }
 
         /// <summary>
-        /// append_log for both loggers and verbosity must have been parsed: a null field makes
-        /// ToLower throw NullReferenceException. Matching ignores case. An unrecognised value
-        /// leaves the loggerInfo field unchanged. File names are copied even when null.
+        /// Matching ignores case. A missing or unrecognised value leaves the loggerInfo field
+        /// unchanged. File names are copied even when null.
         /// </summary>
         public void interpretLoggerXml(LoggerInfo loggerInfo)
         {

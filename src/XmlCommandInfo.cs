@@ -158,11 +158,13 @@ namespace Updater
         private CredentialsInfo _credentials;
 
         /// <summary>
-        /// Name and path start empty rather than null so interpreting them never copies a null.
+        /// Type, name and path start empty rather than null so interpreting them never copies or
+        /// reads a null.
         /// </summary>
         public XmlRemoteStorageAccessInfo()
         {
             _credentials = new CredentialsInfo();
+            _deviceType = "";
             _deviceName = "";
             _mountPath = "";
         }
@@ -228,7 +230,7 @@ namespace Updater
         }
 
         /// <summary>
-        /// The device type has no default, so a missing device_type tag makes ToLower throw.
+        /// A missing or unknown device_type leaves the device type unchanged.
         /// </summary>
         public void interpretRemoteStorageAccessXml(RemoteStorageAccessInfo accessInfo)
         {

@@ -17,7 +17,7 @@ namespace Updater.Tests
     public class BoardFixture : IDisposable
     {
         public const int EraseSpare = 0, EraseBoot = 1, StoreEboot = 2, StoreBig = 3, ReserveBoot = 4, EraseOs = 5,
-            CreateNk = 6, StoreNk = 7, UploadNk = 8, UploadEboot = 9, Reset = 10;
+            CreateNk = 6, StoreNk = 7, UploadNk = 8, UploadEboot = 9, Reset = 10, StoreTail = 11, UploadTail = 12, CreateData = 13;
 
         public readonly string Folder;
         public readonly string Medium;

@@ -91,7 +91,11 @@ namespace Updater.Tests
         public void StoreRawWritesTheFileWithItsOemAttribute()
         {
             Assert.True(new EraseCommand(Implementer, Action(BoardFixture.EraseBoot)).Execute());
-            Assert.True(new StoreCommand(Implementer, Action(BoardFixture.StoreEboot)).Execute());
+            // The source is only read, so another reader may hold it open.
+            using (File.OpenRead(Path.Combine(_board.Medium, "eboot.nb0")))
+            {
+                Assert.True(new StoreCommand(Implementer, Action(BoardFixture.StoreEboot)).Execute());
+            }
 
             byte[] eboot = File.ReadAllBytes(Path.Combine(_board.Medium, "eboot.nb0"));
             Assert.Equal(eboot, _board.ReadFlash(0, eboot.Length));
@@ -113,6 +117,21 @@ namespace Updater.Tests
         }
 
         [Fact]
+        public void StoreAndUploadRefuseAnAddressPastTheLogicalRange()
+        {
+            // The last region is the device's last block, beyond the logical range, which leaves
+            // out the last four blocks.
+            Assert.True(new EraseCommand(Implementer, Action(BoardFixture.EraseBoot)).Execute());
+            Assert.True(new StoreCommand(Implementer, Action(BoardFixture.StoreEboot)).Execute());
+
+            Assert.Throws<UpdaterException>(() => new StoreCommand(Implementer, Action(BoardFixture.StoreTail)).Execute());
+            Assert.Throws<UpdaterException>(() => new UploadCommand(Implementer, Action(BoardFixture.UploadTail)).Execute());
+
+            byte[] eboot = File.ReadAllBytes(Path.Combine(_board.Medium, "eboot.nb0"));
+            Assert.Equal(eboot, _board.ReadFlash(0, eboot.Length));
+        }
+
+        [Fact]
         public void PartitionCreateWritesTheMbrAndPlacesTheEntity()
         {
             CreateNkPartition();
@@ -130,6 +149,18 @@ namespace Updater.Tests
             Assert.Equal(2 * BlockSize, nk.ParentRegionInfo.Start);
             Assert.Equal(2048, nk.Offset);
             Assert.Equal(0x40000, nk.Length);
+        }
+
+        [Fact]
+        public void PartitionCreateRefusesAStartPastTheLogicalArea()
+        {
+            CreateNkPartition();
+            // The data partition takes the rest of the logical area, so no sector is left.
+            Assert.True(new CreatePartitionCommand(Implementer, Action(BoardFixture.CreateData)).Execute());
+
+            UpdaterException refused = Assert.Throws<UpdaterException>(() => new CreatePartitionCommand(Implementer, Action(BoardFixture.CreateData)).Execute());
+
+            Assert.Contains("logical sector limit", refused.Message);
         }
 
         [Fact]

@@ -75,6 +75,22 @@ namespace Updater.Tests
             Directory.Delete(folder, true);
         }
 
+        [Fact]
+        public void WithoutLoggerInformationTheRunLogsToErrorTxt()
+        {
+            string folder = TestFiles.NewFolder();
+            string medium = Path.Combine(folder, "media");
+            string script = File.ReadAllText(Example);
+            int start = script.IndexOf("<logger_information>");
+            int end = script.IndexOf("</logger_information>") + "</logger_information>".Length;
+            TestFiles.WriteMedium(medium, script.Remove(start, end - start));
+
+            RunProgram(folder, "Update Succesfully Finished", Path.Combine(medium, "updater.xml"));
+
+            Assert.Contains("Executing RESET command", File.ReadAllText(Path.Combine(folder, "error.txt")));
+            Directory.Delete(folder, true);
+        }
+
         [Theory]
         [InlineData("<action type=\"erase\">", "<action>", "Can't parse command type attribute")]
         [InlineData("\"nk.bin\"", "\"missing.bin\"", "missing.bin")]

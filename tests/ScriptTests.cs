@@ -35,7 +35,7 @@ namespace Updater.Tests
             DeviceInfo device = Assert.Single(info.LocalStorage.Devices);
             Assert.Equal(LocalDeviceAccessType.NAND, device.Type);
             Assert.Equal(1, device.ChipId);
-            Assert.Equal(3, device.Regions.Count);
+            Assert.Equal(4, device.Regions.Count);
             RegionInfo boot = device.Regions[0];
             Assert.Equal(RegionType.BINARY, boot.Type);
             Assert.Equal(0x100000, boot.Length);
@@ -56,7 +56,7 @@ namespace Updater.Tests
             Assert.Equal(RemoteSourceFileFormat.Bin, nk.SourceInfo.FileFormat);
             Assert.Equal(RemoteSourceFileSignature.NK, nk.SourceInfo.FileSignature);
 
-            Assert.Equal(11, info.Commands.Commands.Count);
+            Assert.Equal(14, info.Commands.Commands.Count);
             CommandInfo store = info.Commands.Commands[BoardFixture.StoreEboot];
             Assert.Equal(CommandType.Store, store.Type);
             Assert.Same(eboot, info.LocalStorage.GetTargetInfo(store.LocalStorageId));
@@ -68,6 +68,30 @@ namespace Updater.Tests
             Assert.True(create.Parameters[0].PartitionActive);
             Assert.False(create.Parameters[0].PartitionReadonly);
             Assert.Equal(CommandType.Reset, info.Commands.Commands[BoardFixture.Reset].Type);
+        }
+
+        [Fact]
+        public void SettingsTheScriptLeavesOutKeepTheirDefaults()
+        {
+            string script = TestFiles.Script("board.xml", _board.Medium).Replace("<device_type>usb</device_type>", "<device_type>network</device_type>")
+                .Replace("<append_log>false</append_log>", "").Replace("<verbosity>info</verbosity>", "");
+            string medium = TestFiles.NewFolder();
+            try
+            {
+                File.WriteAllText(Path.Combine(medium, "updater.xml"), script);
+                UpdaterInfo info = new UpdaterInfo();
+
+                new XmlScriptParser(Path.Combine(medium, "updater.xml")).ParseScript(info);
+
+                Assert.Equal(RemoteStorageDeviceType.Network, info.RemoteAccess.DeviceType);
+                Assert.Equal("board.log", info.Logger.UpdaterLogFileName);
+                Assert.Equal(LogVerbosity.Debug, info.Logger.UpdaterVerbosity);
+                Assert.False(info.Logger.UpdaterAppendLog);
+            }
+            finally
+            {
+                Directory.Delete(medium, true);
+            }
         }
 
         [Fact]
@@ -108,7 +132,6 @@ namespace Updater.Tests
             device.AddRigionInfo(b);
             device.AddRigionInfo(c);
             EntityInfo first = new EntityInfo();
-            first.Offset = 0;
             first.Length = 30;
             first.Alignment = 16;
             EntityInfo second = new EntityInfo();
@@ -123,6 +146,7 @@ namespace Updater.Tests
             Assert.Equal(800, c.Start);
             Assert.Equal(100, b.Start);
             Assert.Equal(700, b.Length);
+            Assert.Equal(0, first.Offset);
             Assert.Equal(32, first.GetActualLength());
             Assert.Equal(32, second.Offset);
             Assert.Equal(42, rest.Offset);

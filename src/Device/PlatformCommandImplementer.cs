@@ -32,8 +32,14 @@ namespace Updater.Device
                 Platform platform = PlatformCreator.Instance.GetPlatform();
                 RawDeviceDriver driver = platform.GetRawDeviceDriver(devType);
                 driver.Load();
-                deviceInformation.Add(chipid, driver.DeviceAccess.GetRawDeviceInfo(chipid));
-                driver.Unload();
+                try
+                {
+                    deviceInformation.Add(chipid, driver.DeviceAccess.GetRawDeviceInfo(chipid));
+                }
+                finally
+                {
+                    driver.Unload();
+                }
             }
         }
 

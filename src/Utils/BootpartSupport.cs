@@ -103,12 +103,6 @@ namespace Updater.Utils
                 // be a FAL block
 
                 long start_sect = _mbrSector.FindFreeSector();
-                // Dividing by SectorsPerBlock gives the block index, which is compared against the
-                // usable logical block count.
-                if (start_sect / _deviceInfo.SectorsPerBlock > GetTotalLogicalBlocks(true))
-                {
-                    throw new UpdaterException(string.Format("Can't create partition at sector {0}, the device logical sector limit is reached", start_sect));
-                }
                 // A start in the middle of a block shares that block with the previous partition.
                 // When the readonly state wanted for this partition differs from the block's, the
                 // start is moved to the next block boundary, so one block never mixes readonly and
@@ -122,6 +116,12 @@ namespace Updater.Utils
 
                         start_sect = (start_block + 1) * _deviceInfo.SectorsPerBlock;
                     }
+                }
+                // Dividing by SectorsPerBlock gives the block index, which must lie inside the
+                // usable logical block count, so the remaining space is never empty.
+                if (start_sect / _deviceInfo.SectorsPerBlock >= GetTotalLogicalBlocks(true))
+                {
+                    throw new UpdaterException(string.Format("Can't create partition at sector {0}, the device logical sector limit is reached", start_sect));
                 }
                 // Remaining space runs from start_sect to the end of the logical area. For
                 // example, 1000 blocks of 64 sectors with a start at sector 192 gives 63808
@@ -413,6 +413,10 @@ namespace Updater.Utils
             long metaWriteLength = 0;
 
             long physStart = Log2Phys(start,isFalData);
+            if (physStart < 0)
+            {
+                throw new UpdaterException(string.Format("Can't write at address 0x{0:X}, the device logical limit is reached", start));
+            }
             long physBlock = physStart / _deviceInfo.BlockSize;
             
             long startOffset = start % _deviceInfo.BlockSize;
@@ -476,10 +480,9 @@ namespace Updater.Utils
                 while (!IsBlockValid(physBlock, isFalData))
                 {
                     physBlock++;
-                    // If no valid block is left, the tail is silently not written.
                     if (physBlock >= _deviceInfo.BlocksPerDevice)
                     {
-                        return;
+                        throw new UpdaterException(string.Format("Can't write the last {0} bytes, no valid block is left", writeLength));
                     }
                 }
 
@@ -502,6 +505,10 @@ namespace Updater.Utils
             long metaOffset = 0;
             UInt32 numSectors = 0;
             long physStart = Log2Phys(start,isFalData);
+            if (physStart < 0)
+            {
+                throw new UpdaterException(string.Format("Can't read at address 0x{0:X}, the device logical limit is reached", start));
+            }
             long physBlock = physStart / _deviceInfo.BlockSize;
             long startOffset = start % _deviceInfo.BlockSize;
             long numBlocks = length / _deviceInfo.BlockSize;
@@ -557,7 +564,7 @@ namespace Updater.Utils
                     physBlock++;
                     if (physBlock >= _deviceInfo.BlocksPerDevice)
                     {
-                        return;
+                        throw new UpdaterException(string.Format("Can't read the last {0} bytes, no valid block is left", readLength));
                     }
                 }
                 numSectors = (UInt32)(readLength / _deviceInfo.SectorSize);

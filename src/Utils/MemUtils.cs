@@ -46,9 +46,7 @@ namespace Updater.Utils
         public object RawDeserialize(byte[] rawData, int position, Type anyType)
         {
             int rawsize = Marshal.SizeOf(anyType);
-            // The size check ignores position, so a nonzero position near the end can still make
-            // Marshal.Copy throw.
-            if (rawsize > rawData.Length)
+            if (rawsize > rawData.Length - position)
                 return null;
             IntPtr buffer = Marshal.AllocHGlobal(rawsize);
             Marshal.Copy(rawData, position, buffer, rawsize);
