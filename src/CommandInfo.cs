@@ -91,7 +91,7 @@ namespace Updater
             set { _partitionReadonly = value; }
         }
 
-        public CommandParameterOemAttribute OemAttritbute
+        public CommandParameterOemAttribute OemAttribute
         {
             get { return _oemAttribute; }
             set { _oemAttribute = value; }

@@ -44,7 +44,7 @@ namespace Updater
             _devices.Add(deviceInfo);
         }
 
-        public void updateLocalSorageInfo(RemoteStorageAccess remoteStorageAccess)
+        public void updateLocalStorageInfo(RemoteStorageAccess remoteStorageAccess)
         {
         }
 

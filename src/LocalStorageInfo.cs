@@ -76,7 +76,7 @@ namespace Updater
         }
 
         /// <summary>
-        /// Read-only view; add regions only through AddRigionInfo so each region gets its parent
+        /// Read-only view; add regions only through AddRegionInfo so each region gets its parent
         /// link.
         /// </summary>
         public IList<RegionInfo> Regions
@@ -84,10 +84,10 @@ namespace Updater
             get { return _regions.AsReadOnly(); }
         }
 
-        public void AddRigionInfo(RegionInfo regionInfo)
+        public void AddRegionInfo(RegionInfo regionInfo)
         {
             _regions.Add(regionInfo);
-            regionInfo.ParentDeiceInfo = this;
+            regionInfo.ParentDeviceInfo = this;
         }
 
         /// <summary>
@@ -624,7 +624,7 @@ namespace Updater
                         {
                             XmlRegionInfo regionInfo = new XmlRegionInfo();
                             regionInfo.parseRegionXmlNode(regionNode);
-                            deviceInfo.AddRigionInfo(regionInfo);
+                            deviceInfo.AddRegionInfo(regionInfo);
 
                             foreach (XmlNode entityNode in regionNode.ChildNodes)
                             {
@@ -662,7 +662,7 @@ namespace Updater
                 {
                     regInfo = new RegionInfo();
                     region.interpretRegionInfo(regInfo);
-                    devInfo.AddRigionInfo(regInfo);
+                    devInfo.AddRegionInfo(regInfo);
 
                     foreach (XmlEntityInfo entity in region.Entities)
                     {

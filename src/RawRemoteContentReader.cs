@@ -29,13 +29,13 @@ namespace Updater
                 public override void ReadChunkData(ChunkData data, long length)
                 {
                         long realLength = 0;
-                        if (length < data.AlocatedLength)
+                        if (length < data.AllocatedLength)
                         {
                                 realLength = length;
                         }
                         else
                         {
-                                realLength = data.AlocatedLength;
+                                realLength = data.AllocatedLength;
                         }
                         data.Length = (UInt32)_reader.Read(data.DataBuffer, 0, (int)(realLength));
                         // A short read marks end of file. A file whose size is an exact multiple

@@ -62,7 +62,7 @@ namespace Updater
             set { _remoteSourceInfo = value; }
         }
 
-        public DeviceInfo ParentDeiceInfo
+        public DeviceInfo ParentDeviceInfo
         {
             get { return _parentDeviceInfo; }
             set { _parentDeviceInfo = value; }

@@ -20,7 +20,7 @@ namespace Updater
             _length = 0;
         }
 
-        public UInt32 AlocatedLength
+        public UInt32 AllocatedLength
         {
             get { return (UInt32)_dataBuffer.Length; }
         }
@@ -59,7 +59,7 @@ namespace Updater
         /// </summary>
         public void ReadChunkData(ChunkData data)
         {
-            ReadChunkData(data, data.AlocatedLength);
+            ReadChunkData(data, data.AllocatedLength);
         }
 
         public bool IsEOFReached()

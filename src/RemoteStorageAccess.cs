@@ -5,7 +5,7 @@ using Updater.Utils;
 
 namespace Updater
 {
-    #region class RemoteStorage
+    #region class RemoteStorageAccess
 
     /// <summary>
     /// Shared through Instance. The constructor is public, so other separate instances can still be
@@ -177,5 +177,5 @@ namespace Updater
         #endregion // Methods
     }
 
-    #endregion class RemoteStorage
+    #endregion class RemoteStorageAccess
 }

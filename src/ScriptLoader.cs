@@ -97,7 +97,7 @@ namespace Updater
         /// The command-line name takes priority over the policy search, which runs only when no
         /// name was set.
         /// </summary>
-        public ScriptParser CreateSctiptParser()
+        public ScriptParser CreateScriptParser()
         {
             if (_fileName == null)
             {

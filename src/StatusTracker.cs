@@ -120,7 +120,7 @@ namespace Updater
                 }
                 #endregion
 
-                #region Public_Metodhs
+                #region Public_Methods
                 /// <summary>
                 /// Control.Invoke blocks the worker until the UI thread has run the delegate.
                 /// Progress updates sent before a form is registered are dropped.
@@ -166,7 +166,7 @@ namespace Updater
                         _uiExitDelegate = uiExitDelegate;
                         _uiForm = uiForm;
                 }
-                public void StartProgressEstimation(int taskThrougput, int taskLength)
+                public void StartProgressEstimation(int taskThroughput, int taskLength)
                 {
                 }
                 public void StopProgressEstimation()

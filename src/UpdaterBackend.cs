@@ -53,7 +53,7 @@ namespace Updater
                 UpdaterInfo info = UpdaterInfo.Instance;
 
                 ScriptLoader.Instance.Policy = platform.GetScriptLoaderPolicy();
-                ScriptLoader.Instance.CreateSctiptParser().ParseScript(info);
+                ScriptLoader.Instance.CreateScriptParser().ParseScript(info);
 
                 if (!RemoteStorageAccess.Instance.SetupRemoteAccess(info.RemoteAccess))
                 {

@@ -86,7 +86,7 @@ namespace Updater
         } //Id
 
         /// <summary>
-        /// Returns a read-only view, so regions can only be added through AddRigionInfo.
+        /// Returns a read-only view, so regions can only be added through AddRegionInfo.
         /// </summary>
         public IList<XmlRegionInfo> Regions
         {
@@ -96,10 +96,10 @@ namespace Updater
             }
         } //Regions
 
-        public void AddRigionInfo(XmlRegionInfo RegionXmlInfo)
+        public void AddRegionInfo(XmlRegionInfo RegionXmlInfo)
         {
             _regions.Add(RegionXmlInfo);
-        } //AddRigionInfo()
+        } //AddRegionInfo()
 
         /// <summary>
         /// Reads the id attribute and the config and source children. Other child elements are

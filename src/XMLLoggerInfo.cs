@@ -13,7 +13,7 @@ namespace Updater
         /// </summary>
         public const string rootTag = "updater/source_storage/logger_information";
 
-        public const string updaterLogerTag = "updater_logger";
+        public const string updaterLoggerTag = "updater_logger";
         public const string systemLoggerTag = "system_logger";
         public const string updaterFileNameTag = "file_name";
         public const string updaterAppendLogTag = "append_log";
@@ -149,7 +149,7 @@ namespace Updater
             foreach (XmlNode childXmlNode in rootLoggerNode.ChildNodes)
             {
                 // parse updater logger information
-                if (childXmlNode.Name.Equals(updaterLogerTag))
+                if (childXmlNode.Name.Equals(updaterLoggerTag))
                 {
                     foreach (XmlNode grandChildNode in childXmlNode.ChildNodes)
                     {

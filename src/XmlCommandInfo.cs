@@ -357,7 +357,7 @@ namespace Updater
             paramInfo.PartitionReadonly = parser.isValidParam(_readonly) && _readonly.ToLower().Equals("true");
 
             if (parser.isValidParam(_oemAttribute))
-                paramInfo.OemAttritbute = (CommandParameterOemAttribute)Enum.Parse(typeof(CommandParameterOemAttribute), _oemAttribute, true);
+                paramInfo.OemAttribute = (CommandParameterOemAttribute)Enum.Parse(typeof(CommandParameterOemAttribute), _oemAttribute, true);
         }
     }
 }

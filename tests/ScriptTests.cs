@@ -60,7 +60,7 @@ namespace Updater.Tests
             CommandInfo store = info.Commands.Commands[BoardFixture.StoreEboot];
             Assert.Equal(CommandType.Store, store.Type);
             Assert.Same(eboot, info.LocalStorage.GetTargetInfo(store.LocalStorageId));
-            Assert.Equal(CommandParameterOemAttribute.Reserved, store.Parameters[0].OemAttritbute);
+            Assert.Equal(CommandParameterOemAttribute.Reserved, store.Parameters[0].OemAttribute);
             CommandInfo create = info.Commands.Commands[BoardFixture.CreateNk];
             Assert.Equal(CommandType.CreatePartition, create.Type);
             Assert.Equal("NK", create.Parameters[0].ParamName);
@@ -128,9 +128,9 @@ namespace Updater.Tests
             RegionInfo b = new RegionInfo();
             RegionInfo c = new RegionInfo();
             c.Length = 200;
-            device.AddRigionInfo(a);
-            device.AddRigionInfo(b);
-            device.AddRigionInfo(c);
+            device.AddRegionInfo(a);
+            device.AddRegionInfo(b);
+            device.AddRegionInfo(c);
             EntityInfo first = new EntityInfo();
             first.Length = 30;
             first.Alignment = 16;

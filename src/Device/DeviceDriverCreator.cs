@@ -7,13 +7,13 @@ namespace Updater.Device
     {
         protected Platform _platform;
 
-        public DeviceDriverCreator(Platform paltform)
+        public DeviceDriverCreator(Platform platform)
         {
-            _platform = paltform;
+            _platform = platform;
         }
 
-        public abstract RawDeviceDriver InitilaizeRawDeviceDriver(LocalDeviceAccessType type);
-        public abstract BlockDeviceDriver InitilaizeBlockDeviceDriver();
+        public abstract RawDeviceDriver InitializeRawDeviceDriver(LocalDeviceAccessType type);
+        public abstract BlockDeviceDriver InitializeBlockDeviceDriver();
 
     }
 }

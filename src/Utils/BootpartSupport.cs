@@ -14,7 +14,7 @@ namespace Updater.Utils
         /// <summary>
         /// Sentinel that fits in 32 bits, so it can be compared against uint sector fields.
         /// </summary>
-        public const long NVALID_ADDR = 0xFFFFFFFF;
+        public const long INVALID_ADDR = 0xFFFFFFFF;
 
         /// <summary>
         /// Both sentinels are -1, so a caller cannot tell them apart by value alone; meaning
@@ -30,7 +30,7 @@ namespace Updater.Utils
         Device.NandFMDAccess _deviceAccess;
         Device.RawDeviceInfo _deviceInfo;
         MBRSupport _mbrSector;
-        long _totaLogicalBlocks;
+        long _totalLogicalBlocks;
         long _chipId;
 
 
@@ -150,7 +150,7 @@ namespace Updater.Utils
             // The result is cached on first call. Later calls return the cached value whatever
             // isFalData is, so the first caller's mode sets it. A count of 0 is treated as "not
             // computed" and triggers a recount.
-            if (_totaLogicalBlocks == 0)
+            if (_totalLogicalBlocks == 0)
             {
                 long result = 0;
                 for (int i = 0; i < _deviceInfo.BlocksPerDevice; i++)
@@ -162,12 +162,12 @@ namespace Updater.Utils
                 }
                 // Four blocks are always subtracted, so on a tiny device the result can go
                 // negative.
-                _totaLogicalBlocks = result;
+                _totalLogicalBlocks = result;
                 // Disregard last 4 blocks of the disk, as they hold 
                 // manufacturing information ( Badblock, device info, mbr sector, etc)
-                _totaLogicalBlocks -= 4;
+                _totalLogicalBlocks -= 4;
             }
-            return _totaLogicalBlocks;
+            return _totalLogicalBlocks;
         }
 
         public void OpenPartition(ref long physStart)
@@ -181,7 +181,7 @@ namespace Updater.Utils
         {
         }
 
-        public void GenerateMetadData(long physStart, ChunkData data)
+        public void GenerateMetaData(long physStart, ChunkData data)
         {
         }
 

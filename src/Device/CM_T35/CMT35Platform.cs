@@ -20,8 +20,8 @@ namespace Updater.Device.CM_T35
         {
             CMT35DeviceDriverCreator creator = new CMT35DeviceDriverCreator(this);
             _rawDeviceDrivers = new Hashtable();
-            _rawDeviceDrivers.Add(LocalDeviceAccessType.NAND, creator.InitilaizeRawDeviceDriver(LocalDeviceAccessType.NAND));
-            _blockDeviceDriver = creator.InitilaizeBlockDeviceDriver();
+            _rawDeviceDrivers.Add(LocalDeviceAccessType.NAND, creator.InitializeRawDeviceDriver(LocalDeviceAccessType.NAND));
+            _blockDeviceDriver = creator.InitializeBlockDeviceDriver();
             _commandImplementer = new CMT35PlatformCommandImplementer();
         }
 
@@ -69,7 +69,7 @@ namespace Updater.Device.CM_T35
         {
         }
 
-        public override RawDeviceDriver InitilaizeRawDeviceDriver(LocalDeviceAccessType type)
+        public override RawDeviceDriver InitializeRawDeviceDriver(LocalDeviceAccessType type)
         {
             if (type != LocalDeviceAccessType.NAND)
             {
@@ -78,7 +78,7 @@ namespace Updater.Device.CM_T35
             return new CMT35RawDeviceDriver(_platform.GetRawDeviceDriverRegistryPath());
         }
 
-        public override BlockDeviceDriver InitilaizeBlockDeviceDriver()
+        public override BlockDeviceDriver InitializeBlockDeviceDriver()
         {
             return new BlockDeviceDriver(_platform.GetBlockDeviceDriverRegistryPath());
         }

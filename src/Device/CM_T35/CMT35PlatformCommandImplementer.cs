@@ -293,19 +293,19 @@ namespace Updater.Device.CM_T35
                                 // Maps the OEM attribute to a flag byte. Readonly gives 4,
                                 // Reserved gives 8, and both together give 12. A Readonly entity
                                 // with no explicit attribute also ends up with 4.
-                                if (info.Parameters[0].OemAttritbute == CommandParameterOemAttribute.Reserved_Readonly)
+                                if (info.Parameters[0].OemAttribute == CommandParameterOemAttribute.Reserved_Readonly)
                                 {
                                         attr = 12;
                                 }
                                 else
                                 {
-                                        if (info.Parameters[0].OemAttritbute == CommandParameterOemAttribute.Reserved)
+                                        if (info.Parameters[0].OemAttribute == CommandParameterOemAttribute.Reserved)
                                         {
                                                 attr = 8;
                                         }
                                         else
                                         {
-                                                if (info.Parameters[0].OemAttritbute == CommandParameterOemAttribute.Readonly)
+                                                if (info.Parameters[0].OemAttribute == CommandParameterOemAttribute.Readonly)
                                                 {
                                                         attr = 4;
                                                 }
@@ -358,8 +358,8 @@ namespace Updater.Device.CM_T35
                                 // 4096 bytes are written first so that later writes fall on chunk
                                 // boundaries. An address that is already aligned gives a full
                                 // chunk, and this step is skipped.
-                                remLength = chunk.AlocatedLength - (lAddr % chunk.AlocatedLength);
-                                if (remLength < chunk.AlocatedLength)
+                                remLength = chunk.AllocatedLength - (lAddr % chunk.AllocatedLength);
+                                if (remLength < chunk.AllocatedLength)
                                 {
                                         reader.ReadChunkData(chunk, remLength);
                                         // Partition entities are written through WriteFalData. All
@@ -441,7 +441,7 @@ namespace Updater.Device.CM_T35
                         for (long i = 0; i < blockCount; i++)
                         {
                                 bs.ReadData(startAddress + (i * raw.BlockSize), raw.BlockSize, chunk.DataBuffer, chunk.MetaDataBuffer, false);
-                                writer.Write(chunk.DataBuffer, 0, (int)chunk.AlocatedLength);
+                                writer.Write(chunk.DataBuffer, 0, (int)chunk.AllocatedLength);
                                 StatusTracker.Instance.TaskProgressPercentage = (int)((100 * i) / (blockCount));
                         }
                         // Reads the trailing partial block. For example, a length of 300 KiB with
