@@ -404,10 +404,10 @@ namespace Updater
                 return parser.parseNumber(Alignment);
 
             if (Alignment.ToLower().Equals(configBlockSizeAttrib))
-                return -5;
+                return (long)UndefinedValues.UndefinedBlockSizeValue;
 
             if (Alignment.ToLower().Equals(configSectorSizeAttrib))
-                return -6;
+                return (long)UndefinedValues.UndefinedSectorSizeValue;
             return -1;
         }
 
@@ -470,13 +470,13 @@ namespace Updater
                 return parser.parseNumber(Length);
 
             if (Length.ToLower().Equals("auto"))
-                return -4;
+                return (long)UndefinedValues.UndefinedFileValue;
 
             if (Length.ToLower().Equals(configBlockSizeAttrib))
-                return -5;
+                return (long)UndefinedValues.UndefinedBlockSizeValue;
 
             if (Length.ToLower().Equals(configSectorSizeAttrib))
-                return -6;
+                return (long)UndefinedValues.UndefinedSectorSizeValue;
 
             return -1;
         }

@@ -172,21 +172,21 @@ namespace Updater
                 {
                     // Update region Alignment
                     
-                    if (regionInfo.Alignment == -5L)
+                    if (regionInfo.Alignment == (long)UndefinedValues.UndefinedBlockSizeValue)
                     {
                         regionInfo.Alignment = rawInfo.BlockSize;
                     }
-                    else if (regionInfo.Alignment == -6L)
+                    else if (regionInfo.Alignment == (long)UndefinedValues.UndefinedSectorSizeValue)
                     {
                         regionInfo.Alignment = rawInfo.SectorSize;
                     }
 
                     // Update Regions Lengths
-                    if (regionInfo.Length == -5L)
+                    if (regionInfo.Length == (long)UndefinedValues.UndefinedBlockSizeValue)
                     {
                         regionInfo.Length = rawInfo.BlockSize;
                     }
-                    else if (regionInfo.Length == -6L)
+                    else if (regionInfo.Length == (long)UndefinedValues.UndefinedSectorSizeValue)
                     {
                         regionInfo.Length = rawInfo.SectorSize;
                     }
@@ -200,26 +200,26 @@ namespace Updater
                     foreach (EntityInfo entityInfo in regionInfo.Entities)
                     {
                         // Update Entity Alignments
-                        if (entityInfo.Alignment == -5L)
+                        if (entityInfo.Alignment == (long)UndefinedValues.UndefinedBlockSizeValue)
                         {
                             entityInfo.Alignment = rawInfo.BlockSize;
                         }
-                        else if (entityInfo.Alignment == -6L)
+                        else if (entityInfo.Alignment == (long)UndefinedValues.UndefinedSectorSizeValue)
                         {
                             entityInfo.Alignment = rawInfo.SectorSize;
                         }
 
                         //Update entity lengths.
 
-                        if (entityInfo.Length == -5L)
+                        if (entityInfo.Length == (long)UndefinedValues.UndefinedBlockSizeValue)
                         {
                             entityInfo.Length = rawInfo.BlockSize;
                         }
-                        else if (entityInfo.Length == -6L)
+                        else if (entityInfo.Length == (long)UndefinedValues.UndefinedSectorSizeValue)
                         {
                             entityInfo.Length = rawInfo.SectorSize;
                         }
-                        else if (entityInfo.Length == -4L)
+                        else if (entityInfo.Length == (long)UndefinedValues.UndefinedFileValue)
                         {
                             entityInfo.Length = (long)entityInfo.SourceInfo.ResolveSourceFileSize();
                         }

@@ -25,7 +25,7 @@ namespace Updater.Device
          {
              long blockStatus = 0;
              GetBlockStatus(chipId, block, ref blockStatus);
-             if ((blockStatus & 0x02) > 0)
+             if ((blockStatus & (long)FMDBlockStatus.BLOCK_STATUS_BAD) > 0)
              {
                  return true;
              }
@@ -37,7 +37,7 @@ namespace Updater.Device
          {
              long blockStatus = 0;
              GetBlockStatus(chipId, block, ref blockStatus);
-             if ((blockStatus & 0x08) > 0)
+             if ((blockStatus & (long)FMDBlockStatus.BLOCK_STATUS_RESERVED) > 0)
              {
                  return true;
              }
@@ -50,8 +50,7 @@ namespace Updater.Device
          {
              long blockStatus = 0;
              GetBlockStatus(chipId, block, ref blockStatus);
-             // Mask 0x0a tests the bad and reserved bits together.
-             if ((blockStatus & 0x0a) > 0)
+             if ((blockStatus & (long)(FMDBlockStatus.BLOCK_STATUS_BAD | FMDBlockStatus.BLOCK_STATUS_RESERVED)) > 0)
              {
                  return true;
              }
@@ -64,7 +63,7 @@ namespace Updater.Device
          {
              long blockStatus = 0;
              GetBlockStatus(chipId, block, ref blockStatus);
-             if ((blockStatus & 0x04) > 0)
+             if ((blockStatus & (long)FMDBlockStatus.BLOCK_STATUS_READONLY) > 0)
              {
                  return true;
              }
@@ -78,7 +77,7 @@ namespace Updater.Device
          {
              long blockStatus = 0;
              GetBlockStatus(chipId, block, ref blockStatus);
-             if ((blockStatus & 0x10) > 0)
+             if ((blockStatus & (long)FMDBlockStatus.BLOCK_STATUS_XIP) > 0)
              {
                  return true;
              }

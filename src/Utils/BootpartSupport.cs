@@ -78,19 +78,19 @@ namespace Updater.Utils
             switch (type)
             {
                 case CommandParameterPartitionType.BootSection:
-                    filesys = 0x20;
+                    filesys = MBRSupport.PART_BOOTSECTION;
                     break;
                 case CommandParameterPartitionType.BinFS:
-                    filesys = 0x21;
+                    filesys = MBRSupport.PART_BINFS;
                     break;
                 case CommandParameterPartitionType.FatDOS3:
-                    filesys = 0x04;
+                    filesys = MBRSupport.PART_DOS3_FAT;
                     break;
                 case CommandParameterPartitionType.FatDOS4:
-                    filesys = 0x06;
+                    filesys = MBRSupport.PART_DOS4_FAT;
                     break;
                 case CommandParameterPartitionType.FatDOS32:
-                    filesys = 0x0B;
+                    filesys = MBRSupport.PART_DOS32;
                     break;
             }
 
@@ -249,7 +249,7 @@ namespace Updater.Utils
             if (_mbrSector.IsValidMBR())
             {
                 // Attribute 4 clears the readonly flag in the sector metadata; see WriteFalData.
-                WriteFalData(_mbrSector.MbrLogicalAddress, _deviceInfo.SectorSize, _mbrSector.MbrSectorData, 4);
+                WriteFalData(_mbrSector.MbrLogicalAddress, _deviceInfo.SectorSize, _mbrSector.MbrSectorData, (byte)Device.FMDBlockStatus.BLOCK_STATUS_READONLY);
             }
         }
 
@@ -344,11 +344,11 @@ namespace Updater.Utils
             // Attribute bit 0x04 clears OEM_BLOCK_READONLY, and bit 0x08 clears
             // OEM_BLOCK_RESERVED. Both are clear-only, so the metadata defaults must have them set
             // for these to have any effect.
-            if ((oemAttribute & 0x04) != 0)
+            if ((oemAttribute & (byte)Device.FMDBlockStatus.BLOCK_STATUS_READONLY) != 0)
             {
                 meta.oemReserved &= (byte)~OEM_BLOCK_READONLY;
             }
-            if ((oemAttribute & 0x08) != 0)
+            if ((oemAttribute & (byte)Device.FMDBlockStatus.BLOCK_STATUS_RESERVED) != 0)
             {
                 meta.oemReserved &= (byte)~OEM_BLOCK_RESERVED;
             }
@@ -382,11 +382,11 @@ namespace Updater.Utils
             
             BinaryWriter metaWriter = new BinaryWriter(new MemoryStream(metaBuffer));
             FMDMetaData meta = new FMDMetaData();
-            if ((oemAttribute & 0x04) != 0)
+            if ((oemAttribute & (byte)Device.FMDBlockStatus.BLOCK_STATUS_READONLY) != 0)
             {
                 meta.oemReserved &= (byte)~OEM_BLOCK_READONLY;
             }
-            if ((oemAttribute & 0x08) != 0)
+            if ((oemAttribute & (byte)Device.FMDBlockStatus.BLOCK_STATUS_RESERVED) != 0)
             {
                 meta.oemReserved &= (byte)~OEM_BLOCK_RESERVED;
             }

@@ -295,19 +295,19 @@ namespace Updater.Device.CM_T35
                                 // with no explicit attribute also ends up with 4.
                                 if (info.Parameters[0].OemAttribute == CommandParameterOemAttribute.Reserved_Readonly)
                                 {
-                                        attr = 12;
+                                        attr = (long)(FMDBlockStatus.BLOCK_STATUS_RESERVED | FMDBlockStatus.BLOCK_STATUS_READONLY);
                                 }
                                 else
                                 {
                                         if (info.Parameters[0].OemAttribute == CommandParameterOemAttribute.Reserved)
                                         {
-                                                attr = 8;
+                                                attr = (long)FMDBlockStatus.BLOCK_STATUS_RESERVED;
                                         }
                                         else
                                         {
                                                 if (info.Parameters[0].OemAttribute == CommandParameterOemAttribute.Readonly)
                                                 {
-                                                        attr = 4;
+                                                        attr = (long)FMDBlockStatus.BLOCK_STATUS_READONLY;
                                                 }
                                         }
                                 }
@@ -319,7 +319,7 @@ namespace Updater.Device.CM_T35
                                 EntityInfo entityInfo = (EntityInfo)o;
                                 if ((attr == 0) && (entityInfo.Attribute == LocalStorageAttributeType.Readonly))
                                 {
-                                        attr = 4;
+                                        attr = (long)FMDBlockStatus.BLOCK_STATUS_READONLY;
                                 }
                                 entityInfo.DumpEntityInfo("\t");
                                 lAddr = entityInfo.ParentRegionInfo.Start + entityInfo.Offset;
