@@ -109,28 +109,28 @@ namespace Updater
         }
         public EntityInfo GetEntityInfo(int entityId)
         {
-            object entityInfo = GetTargetInfo(entityId);
-            if (entityInfo is EntityInfo)
+            object targetInfo = GetTargetInfo(entityId);
+            if (targetInfo is EntityInfo)
             {
-                return (EntityInfo)entityInfo;
+                return (EntityInfo)targetInfo;
             }
             return null;
         }
         public RegionInfo GetRegionInfo(int regionId)
         {
-            object entityInfo = GetTargetInfo(regionId);
-            if (entityInfo is RegionInfo)
+            object targetInfo = GetTargetInfo(regionId);
+            if (targetInfo is RegionInfo)
             {
-                return (RegionInfo)entityInfo;
+                return (RegionInfo)targetInfo;
             }
             return null;
         }
         public DeviceInfo GetDeviceInfo(int deviceId)
         {
-            object entityInfo = GetTargetInfo(deviceId);
-            if (entityInfo is DeviceInfo)
+            object targetInfo = GetTargetInfo(deviceId);
+            if (targetInfo is DeviceInfo)
             {
-                return (DeviceInfo)entityInfo;
+                return (DeviceInfo)targetInfo;
             }
             return null;
         }
@@ -316,42 +316,42 @@ namespace Updater
         public void ResolveEntityDependencies(RegionInfo regionInfo)
         {
             XmlPrimitiveParser parser = XmlPrimitiveParser.Instance;
-            EntityInfo descEntityInfo, ascEntityInfo;
-            int offset = 0;
+            EntityInfo entityInfo, prevEntityInfo;
+            int prevIndex = 0;
             // The first entity without an offset starts at the region's start.
             if (regionInfo.Entities.Count > 0 && !parser.isValidNumber(regionInfo.Entities[0].Offset))
             {
                 regionInfo.Entities[0].Offset = 0;
             }
-            // offset always equals i-1, so each entity is compared with the one just before it. A
-            // missing offset is set to the end of the previous entity, when that entity's offset
+            // prevIndex always equals i-1, so each entity is compared with the one just before it.
+            // A missing offset is set to the end of the previous entity, when that entity's offset
             // and length are both known. The chain only propagates forward.
             for (int i = 1; i < regionInfo.Entities.Count; i++)
             {
-                ascEntityInfo = regionInfo.Entities[offset];
-                descEntityInfo = regionInfo.Entities[i];
+                prevEntityInfo = regionInfo.Entities[prevIndex];
+                entityInfo = regionInfo.Entities[i];
                 // We can use both
-                if (parser.isValidNumber(ascEntityInfo.Offset) && parser.isValidNumber(ascEntityInfo.Length))
+                if (parser.isValidNumber(prevEntityInfo.Offset) && parser.isValidNumber(prevEntityInfo.Length))
                 {
-                    if (!parser.isValidNumber(descEntityInfo.Offset))
+                    if (!parser.isValidNumber(entityInfo.Offset))
                     {
-                        descEntityInfo.Offset = ascEntityInfo.Offset + ascEntityInfo.GetActualLength();
+                        entityInfo.Offset = prevEntityInfo.Offset + prevEntityInfo.GetActualLength();
                     }
                 }
-                offset++;
+                prevIndex++;
             }
 
             if (regionInfo.Entities.Count > 0)
             {
-                descEntityInfo = regionInfo.Entities[regionInfo.Entities.Count - 1];
+                entityInfo = regionInfo.Entities[regionInfo.Entities.Count - 1];
                 // If not regionLength, update it with the last enitty + offset.
                 if (!parser.isValidNumber(regionInfo.Length))
                 {
                     // The region length is derived from the last entity's offset plus its length,
                     // using Length rather than the actual length.
-                    if (parser.isValidNumber(descEntityInfo.Offset) && parser.isValidNumber(descEntityInfo.Length))
+                    if (parser.isValidNumber(entityInfo.Offset) && parser.isValidNumber(entityInfo.Length))
                     {
-                        regionInfo.Length = descEntityInfo.Offset + descEntityInfo.Length;
+                        regionInfo.Length = entityInfo.Offset + entityInfo.Length;
                     }
                 }
             }

@@ -101,7 +101,7 @@ namespace Updater {
                 }
                 private void OtherInitialize()
                 {
-                        Closing += new System.ComponentModel.CancelEventHandler(Form1_Cancel);
+                        Closing += new System.ComponentModel.CancelEventHandler(MainForm_Closing);
                         // The form is passed along so that StatusTracker can marshal its callbacks
                         // onto the UI thread through Invoke.
                         StatusTracker.Instance.RegisterUIDelegate(new StatusTracker.DelegateUpdateTaskInfo(UpdateTaskInfo), new StatusTracker.DelegateUpdateTaskInfo(ReportTaskError), new StatusTracker.DelegateUpdateTaskInfo(ExitApplication), this);
@@ -129,7 +129,7 @@ namespace Updater {
                 /// user must confirm, and the flag is set before Cancel so that later tracker
                 /// callbacks stop updating the UI.
                 /// </summary>
-                protected void Form1_Cancel(object sender, System.ComponentModel.CancelEventArgs e)
+                protected void MainForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
                 {
                         if (StatusTracker.Instance.ExitApplication == true)
                         {

@@ -349,7 +349,7 @@ namespace Updater.Device.CM_T35
                                         }
                                 }
                                 reader.OpenContentReader(entityInfo.SourceInfo.ResolveSourceFileName());
-                                long remaining = 0;
+                                long written = 0;
                                 long remLength = 0;
                                 StatusTracker.Instance.TaskDescription = System.String.Format("Storing {0} to  NAND...", entityInfo.SourceInfo.ResolveSourceFileName());
                                 StatusTracker.Instance.TaskProgressPercentage = 0;
@@ -373,25 +373,25 @@ namespace Updater.Device.CM_T35
                                         {
                                                 bs.WriteReservedData(lAddr, chunk.Length, chunk.DataBuffer, (Byte)attr);
                                         }
-                                        remaining += chunk.Length;
+                                        written += chunk.Length;
                                         // The progress percentage is computed against the entity
                                         // length, not the file size, so it can stay below 100
                                         // until the final assignment.
-                                        StatusTracker.Instance.TaskProgressPercentage = (int)(100 * remaining / length);
+                                        StatusTracker.Instance.TaskProgressPercentage = (int)(100 * written / length);
                                 }
                                 while (reader.IsEOFReached() == false)
                                 {
                                         reader.ReadChunkData(chunk);
                                         if (entityInfo.Type == EntityType.Partition)
                                         {
-                                                bs.WriteFalData(lAddr + remaining, chunk.Length, chunk.DataBuffer, (Byte)attr);
+                                                bs.WriteFalData(lAddr + written, chunk.Length, chunk.DataBuffer, (Byte)attr);
                                         }
                                         else
                                         {
-                                                bs.WriteReservedData(lAddr + remaining, chunk.Length, chunk.DataBuffer, (Byte)attr);
+                                                bs.WriteReservedData(lAddr + written, chunk.Length, chunk.DataBuffer, (Byte)attr);
                                         }
-                                        remaining += chunk.Length;
-                                        StatusTracker.Instance.TaskProgressPercentage = (int)(100 * remaining / length);
+                                        written += chunk.Length;
+                                        StatusTracker.Instance.TaskProgressPercentage = (int)(100 * written / length);
                                 }
                                 StatusTracker.Instance.TaskProgressPercentage = 100;
                                 reader.Close();
@@ -412,7 +412,7 @@ namespace Updater.Device.CM_T35
                         Updater.Utils.BootpartSupport bs = (Updater.Utils.BootpartSupport)bootpartLibrary[chipId];
                         driver.Load();
                         long startAddress = 0;
-                        long entBlockCount = 0;
+                        long entLength = 0;
                         string uploadFile = "";
                         ChunkData chunk = new ChunkData((UInt32)raw.BlockSize, (UInt32)(raw.SectorsPerBlock * raw.SectorMetaDataSize));
                         Logger.Instance.Info("Executing UPLOAD command for targetId =" + System.String.Format("0x{0:X}", info.LocalStorageId));
@@ -421,7 +421,7 @@ namespace Updater.Device.CM_T35
                         {
                                 EntityInfo entityInfo = (EntityInfo)o;
                                 startAddress = entityInfo.ParentRegionInfo.Start + entityInfo.Offset;
-                                entBlockCount = entityInfo.GetActualLength();
+                                entLength = entityInfo.GetActualLength();
                                 uploadFile = entityInfo.SourceInfo.ResolveSourceFileName() + ".upload";
                         }
                         else
@@ -430,12 +430,12 @@ namespace Updater.Device.CM_T35
                                 {
                                         RegionInfo regionInfo = (RegionInfo)o;
                                         startAddress = regionInfo.Start;
-                                        entBlockCount = regionInfo.GetActualLength();
+                                        entLength = regionInfo.GetActualLength();
                                         uploadFile = regionInfo.SourceInfo.ResolveSourceFileName() + ".upload";
                                 }
                         }
                         System.IO.BinaryWriter writer = new System.IO.BinaryWriter(new System.IO.FileStream(uploadFile, System.IO.FileMode.Create));
-                        long blockCount = entBlockCount / raw.BlockSize;
+                        long blockCount = entLength / raw.BlockSize;
                         StatusTracker.Instance.TaskDescription = System.String.Format("Uploading from NAND to {0} ...", uploadFile);
                         StatusTracker.Instance.TaskProgressPercentage = 0;
                         for (long i = 0; i < blockCount; i++)
@@ -446,10 +446,10 @@ namespace Updater.Device.CM_T35
                         }
                         // Reads the trailing partial block. For example, a length of 300 KiB with
                         // 128 KiB blocks gives 2 full blocks followed by a 44 KiB tail.
-                        if (entBlockCount % raw.BlockSize > 0)
+                        if (entLength % raw.BlockSize > 0)
                         {
-                                bs.ReadData(startAddress + (blockCount * raw.BlockSize), entBlockCount % raw.BlockSize, chunk.DataBuffer, chunk.MetaDataBuffer, false);
-                                writer.Write(chunk.DataBuffer, 0, (int)(entBlockCount % raw.BlockSize));
+                                bs.ReadData(startAddress + (blockCount * raw.BlockSize), entLength % raw.BlockSize, chunk.DataBuffer, chunk.MetaDataBuffer, false);
+                                writer.Write(chunk.DataBuffer, 0, (int)(entLength % raw.BlockSize));
                         }
                         StatusTracker.Instance.TaskProgressPercentage = 100;
                         writer.Close();
