@@ -647,7 +647,6 @@ namespace Updater
         /// </summary>
         public void interpretLocalStorageXmlInfo(LocalStorageInfo targetInfo)
         {
-            XmlPrimitiveParser parser = XmlPrimitiveParser.Instance;
             DeviceInfo devInfo;
             RegionInfo regInfo;
             EntityInfo entityInfo;

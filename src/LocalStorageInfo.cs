@@ -221,7 +221,7 @@ namespace Updater
                         }
                         else if (entityInfo.Length == (long)UndefinedValues.UndefinedFileValue)
                         {
-                            entityInfo.Length = (long)entityInfo.SourceInfo.ResolveSourceFileSize();
+                            entityInfo.Length = entityInfo.SourceInfo.ResolveSourceFileSize();
                         }
 
                         
@@ -380,7 +380,6 @@ namespace Updater
         /// </summary>
         public void ResolveLayoutDependencies()
         {
-            XmlPrimitiveParser parser = XmlPrimitiveParser.Instance;
             foreach (DeviceInfo deviceInfo in Devices)
             {
                 ResolveRegionDependencies(deviceInfo);

@@ -31,7 +31,7 @@ namespace Updater {
                         // 
                         // statusLabelTitle
                         // 
-                        this.statusLabelTitle.Font = new System.Drawing.Font("Tahoma", (float)(10.0), System.Drawing.FontStyle.Bold);
+                        this.statusLabelTitle.Font = new System.Drawing.Font("Tahoma", 10F, System.Drawing.FontStyle.Bold);
                         this.statusLabelTitle.Location = new System.Drawing.Point(21, 111);
                         this.statusLabelTitle.Name = "statusLabelTitle";
                         this.statusLabelTitle.Size = new System.Drawing.Size(64, 20);
@@ -45,7 +45,7 @@ namespace Updater {
                         // 
                         // statusLabel
                         // 
-                        this.statusLabel.Font = new System.Drawing.Font("Arial", (float)(10.0), System.Drawing.FontStyle.Bold);
+                        this.statusLabel.Font = new System.Drawing.Font("Arial", 10F, System.Drawing.FontStyle.Bold);
                         this.statusLabel.Location = new System.Drawing.Point(91, 111);
                         this.statusLabel.Name = "statusLabel";
                         this.statusLabel.Size = new System.Drawing.Size(254, 42);

@@ -8,7 +8,7 @@ namespace Updater.Device
     /// </summary>
     public abstract class PlatformCommandImplementer
     {
-        protected Hashtable deviceInformation = new Hashtable();
+        protected Hashtable deviceInformation;
 
         public PlatformCommandImplementer()
         {

@@ -68,10 +68,7 @@ namespace Updater.Device.CM_T35
                         RawDeviceDriver driver = PlatformCreator.Instance.GetPlatform().GetRawDeviceDriver(type);
                         Updater.Utils.BootpartSupport bs = (Updater.Utils.BootpartSupport)bootpartLibrary[chipId];
                         driver.Load();
-                        long blockCount = 0;
-                        // The metadata buffer size is sectors per block times metadata bytes per
-                        // sector. For example, 64 sectors of 16 bytes each gives 1024 bytes.
-                        ChunkData chunk = new ChunkData((UInt32)raw.BlockSize, (UInt32)(raw.SectorsPerBlock * raw.SectorMetaDataSize));
+                        long sectorCount = 0;
                         // Parameters[0] supplies the name, type, active flag and read-only flag.
                         // An empty list is rejected before anything is written.
                         if (info.Parameters.Count == 0)
@@ -83,21 +80,17 @@ namespace Updater.Device.CM_T35
                         if (o is EntityInfo)
                         {
                                 EntityInfo entityInfo = (EntityInfo)o;
-                                blockCount = entityInfo.GetActualLength();
-                                // A length of -1 is passed through unchanged, without division.
-                                // Otherwise the byte length becomes a sector count, so 1048576
-                                // bytes with 512-byte sectors gives 2048.
-                                if (blockCount == -1)
+                                sectorCount = entityInfo.GetActualLength();
+                                // A length of -1 (use the remaining space) is passed through
+                                // unchanged. Otherwise the byte length becomes a sector count, so
+                                // 1048576 bytes with 512-byte sectors gives 2048.
+                                if (sectorCount != Updater.Utils.BootpartSupport.USE_REMAINING_SPACE)
                                 {
-                                        blockCount = -1;
-                                }
-                                else
-                                {
-                                        blockCount /= raw.SectorSize;
+                                        sectorCount /= raw.SectorSize;
                                 }
                                 StatusTracker.Instance.TaskDescription = System.String.Format("Create partition {0} ...", entityInfo.Name);
                                 StatusTracker.Instance.TaskProgressPercentage = 0;
-                                Updater.Utils.PartEntry p = bs.CreatePartition(info.Parameters[0].ParamName, blockCount, info.Parameters[0].PartitionType, info.Parameters[0].PartitionActive, info.Parameters[0].PartitionReadonly);
+                                Updater.Utils.PartEntry p = bs.CreatePartition(info.Parameters[0].ParamName, sectorCount, info.Parameters[0].PartitionType, info.Parameters[0].PartitionActive, info.Parameters[0].PartitionReadonly);
                                 // Turns the sector-based partition entry back into byte values. A
                                 // start sector of 100 with 512-byte sectors gives an offset of
                                 // 51200.
@@ -190,7 +183,6 @@ namespace Updater.Device.CM_T35
                                 {
                                         if (o is DeviceInfo)
                                         {
-                                                DeviceInfo deviceInfo = (DeviceInfo)o;
                                                 startBlock = 0;
                                                 blockCount = raw.BlocksPerDevice;
                                                 raw_skip = false;
@@ -339,14 +331,7 @@ namespace Updater.Device.CM_T35
                                 }
                                 else
                                 {
-                                        if (entityInfo.SourceInfo.FileFormat == RemoteSourceFileFormat.Raw)
-                                        {
-                                                reader = new Updater.RawRemoteContentReader();
-                                        }
-                                        else
-                                        {
-                                                reader = new Updater.RawRemoteContentReader();
-                                        }
+                                        reader = new Updater.RawRemoteContentReader();
                                 }
                                 reader.OpenContentReader(entityInfo.SourceInfo.ResolveSourceFileName());
                                 long written = 0;
